@@ -142,7 +142,7 @@ namespace Plugin
 					// other character is text.
 					return '\0';	// Tag
 				}
-				else return AdvanceCurrentChar();
+				else return '<';
 			}
 			else
 				return AdvanceCurrentChar(); // Text
