@@ -29,13 +29,13 @@ namespace Forum
 			{
 				HttpListenerContext context = listener.GetContext();
 				HttpListenerRequest request = context.Request;
-				string host = request.Url.Host + request.Url.AbsolutePath;
+				string target = request.Url.Host + request.Url.AbsolutePath;
 				int status = 200;
 				string answer = "";
 
-				if (host == "forum.hardware.fr/user/editprofil.php")
+				if (target == "forum.hardware.fr/user/editprofil.php")
 					answer = ProfilePage(CookieOf(request) == cookie);
-				else if (host == "forum.hardware.fr/user/editprofil_validation.php" && request.HttpMethod == "POST")
+				else if (target == "forum.hardware.fr/user/editprofil_validation.php" && request.HttpMethod == "POST")
 				{
 					status = 403;
 					if (CookieOf(request) == cookie)
@@ -44,7 +44,7 @@ namespace Forum
 						StoreProfile(new StreamReader(request.InputStream, Latin1).ReadToEnd());
 					}
 				}
-				else if (host == "discofeel.com/hfr.php")
+				else if (target == "discofeel.com/hfr.php")
 					answer = LookUp(catalogue, request.QueryString["artiste"], request.QueryString["album"]);
 				else
 					status = 404;

@@ -66,7 +66,7 @@ namespace Winamp
 			buttons.Dock = DockStyle.Bottom;
 			buttons.Controls.Add(NewButton("Play", delegate { Play(Math.Max(playlist.SelectedIndex, 0)); }));
 			buttons.Controls.Add(NewButton("Stop", delegate { StopPlayback(); }));
-			buttons.Controls.Add(NewButton("Configure", delegate { plugin.Config(); }));
+			buttons.Controls.Add(NewButton("Configure", delegate { Configure(); }));
 			Controls.Add(playlist);
 			Controls.Add(buttons);
 
