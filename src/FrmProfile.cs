@@ -87,6 +87,11 @@ namespace Plugin
             {
                 components.Dispose();
             }
+            // The file-based resource manager keeps the strings' files open until released.
+            if (disposing && rm != null)
+            {
+                rm.ReleaseAllResources();
+            }
 
             base.Dispose(disposing);
 		}
@@ -365,10 +370,6 @@ namespace Plugin
             }
 			else
 			{
-                // Preferences are copied before the proxy check, so a proxy error that returns
-                // early leaves them changed in memory but not saved.
-                UpdatePrefsVariables();
-                
                 if (chkProxy.Checked)
                 {
                     if (ProxyIsEmpty())
@@ -390,6 +391,9 @@ namespace Plugin
                     UpdateProxyPrefs(false);
                 }
 
+                // Preferences are copied after the proxy check, so a proxy error that returns
+                // early leaves them as they were.
+                UpdatePrefsVariables();
                 Prefs.SavePrefs();
 				Close();
 				return;

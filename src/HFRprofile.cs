@@ -48,7 +48,7 @@ namespace Plugin
 				getStream.Close();
 				getClient.Dispose();
 			}
-			catch (WebException)
+			catch
 			{
 				// Streams are closed before rethrowing so a failed request does not leak the
 				// connection; the bare throw keeps the original stack trace for the caller.
@@ -86,7 +86,7 @@ namespace Plugin
 					if((tag.Name == "input") && (tag["name"] != null))
 					{
 						// Only the citation input is kept; other inputs on the page are ignored.
-						if (tag["name"].Value == "citation")
+						if (tag["name"].Value == "citation" && tag["value"] != null)
 							data.Add(tag["name"].Value, tag["value"].Value);
 					}
 					else if (tag.Name == "select")
@@ -96,8 +96,8 @@ namespace Plugin
 						bool found = false;
 					
 						// Reads tags until an option carrying a "selected" attribute is reached;
-						// if none is selected this runs to the end of the page.
-						while ((tagName != "option") || (found == false))
+						// if none is selected this stops at the select's end, or the page's.
+						while (!parser.Eof() && tagName != "/select" && ((tagName != "option") || (found == false)))
 						{
 							ch = parser.Parse();
 
@@ -112,14 +112,15 @@ namespace Plugin
 
 						// tag now holds the selected option, so its value is stored under the
 						// select's name.
-						data.Add(name, tag["value"].Value);
+						if (found)
+							data.Add(name, tag["value"].Value);
 					}
 					else if (tag.Name == "textarea")
 					{
 						StringBuilder value = new StringBuilder();
 					
-						// skip the 'cariage return' after the tag
-						for ( ; ch == 0; ch = parser.Parse());
+						// step past the tag, to the value's first char or to the closing tag
+						ch = parser.Parse();
 
 						// get the whole value of the field
 						for ( ; ch != 0; ch = parser.Parse())

@@ -160,8 +160,8 @@ namespace Plugin
 
 		/// <summary>
 		/// Despite the name, this returns the request body and only sets headers as a side effect.
-		/// The Cookie header needs IdCookie, which is assigned only when PseudoAndPassExist returns
-		/// true.
+		/// IdCookie is assigned only when PseudoAndPassExist returns true; without it the post goes
+		/// with no Cookie header, and the forum's refusal is shown by PostToForum.
 		/// </summary>
 		private Byte[] InitRequestHeaders(string signature)
 		{
@@ -170,7 +170,8 @@ namespace Plugin
 
 			// clearing all headers added from the previous call of this method
 			ClientWeb.Headers.Clear();
-			ClientWeb.Headers.Add("Cookie", IdCookie.Cookie);
+			if (IdCookie != null)
+				ClientWeb.Headers.Add("Cookie", IdCookie.Cookie);
 
 			ClientWeb.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
 			return content;
@@ -202,22 +203,24 @@ namespace Plugin
 		}
 		
 		/// <summary>
-		/// Builds Proxy as a side effect and returns true only when both a host and a port are set.
-		/// Convert.ToInt32 throws FormatException for a non-numeric port such as "80a".
+		/// Builds Proxy as a side effect and returns true only when both a host and a port are set;
+		/// a non-numeric port such as "80a" counts as no port.
 		/// </summary>
 		private bool CheckForProxy()
 		{
 			bool checkProxy = false;
+			int port;
 
 			if (Prefs.UseProxy)
 			{
-				if (ProxyUrlNotEmpty() && ProxyPortNotEmpty())
+				if (ProxyUrlNotEmpty() && ProxyPortNotEmpty() &&
+					Int32.TryParse(Prefs.ProxyPort, NumberStyles.Integer, CultureInfo.InvariantCulture, out port))
 				{
 						// Port is parsed with the invariant culture, so "8080" gives 8080 whatever
 						// the user's locale.
 						Proxy = new WebProxy(
 							Prefs.ProxyUrl, 
-							Convert.ToInt32(Prefs.ProxyPort,CultureInfo.InvariantCulture));
+							port);
 
 						if (ProxyLoginNotEmpty() || ProxyPassNotEmpty())
 						{
@@ -231,17 +234,17 @@ namespace Plugin
 		}
 
 		/// <summary>
-		/// Only the signature is URL-encoded by the callers; the citation and configuration values
-		/// are inserted as they stand.
+		/// The signature comes URL-encoded by the callers; the citation and configuration values
+		/// are encoded here, in the same iso-8859-1.
 		/// </summary>
 		private string GetParams(string signature)
 		{
 			return 
 				String.Format(
 				"citation={0}&signature={1}&configuration={2}&page=2&submit=Valider+les+modifications",
-				Prefs.GenCitation,
+				HttpUtility.UrlEncode(Prefs.GenCitation, Encoding.GetEncoding("iso-8859-1")),
 				signature,
-				Prefs.ConfigMat);
+				HttpUtility.UrlEncode(Prefs.ConfigMat, Encoding.GetEncoding("iso-8859-1")));
 		}
 
 		// returns the formatted signature to post to the forum,
@@ -547,6 +550,14 @@ namespace Plugin
 			// Check to see if Dispose has already been called. 
 			if( !this.disposed ) 
 			{
+				// Prefs, and the watcher, may outlive the plugin: the handlers are taken off so a
+				// later apply or song reaches nothing disposed.
+				if (disposing)
+				{
+					Prefs.ConfigChanged -= new ConfigChangedEventHandler(prefs_ConfigChanged);
+					watcher.SongChanged -= new SongChangedEventHandler(watcher_SongChanged);
+					watcher.PlayerStopped -= new PlayerStoppedEventHandler(watcher_PlayerStopped);
+				}
 				// the WebClient Dispose method don't need to check the 
 				// disposing argument, it doesn't finalize. 
 				ClientWeb.Dispose();

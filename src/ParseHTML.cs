@@ -101,9 +101,9 @@ namespace Plugin
 
 			// Parse attribute list
 			EatWhiteSpace();
-			// Attributes are read until '>'; the check after the name handles attributes that have
-			// no value.
-			while(GetCurrentChar() != '>')
+			// Attributes are read until '>' or the end of the text; the check after the name handles
+			// attributes that have no value.
+			while(!Eof() && GetCurrentChar() != '>')
 			{
 				ParseName  = "";
 				ParseValue = "";

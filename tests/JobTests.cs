@@ -24,6 +24,9 @@ namespace Plugin.Tests
 				Assert.Equal(new[] {"Salut à tous", "ancienne", "2"}, new[] {prefs.GenCitation, prefs.GenSignature, prefs.ConfigMat});
 				host.Play(0);
 				Assert.Equal(new[] {"NP Artist A - Café"}, host.Printed(1));
+				// An empty signature is read as empty, not as the page's text after it.
+				host.Seed("Salut à tous", "", "2");
+				Assert.Equal("", host.Profile()["signature"]);
 			}
 		}
 
@@ -33,13 +36,13 @@ namespace Plugin.Tests
 			using (PluginHost host = new PluginHost(PluginHost.Settings.Replace(
 				"pattern={ARTIST} - {TITLE}", "pattern={TITLE}|{ARTIST}|{YEAR}|{TRACK}|{ALBUM}|{IDALBUM}|{PRIX}")))
 			{
-				host.Seed("Salut à tous", "", "2");
+				host.Seed("Rock & Roll + café", "", "2");
 				host.Start();
 				host.Play(0);
 				Assert.Equal(new[] {"NP Café|Artist A|2001|7|Album X||"}, host.Printed(1));
 				// The citation and the configuration went back with it.
 				NameValueCollection profile = host.Profile();
-				Assert.Equal(new[] {"Salut à tous", "NP Café|Artist A|2001|7|Album X||", "2"},
+				Assert.Equal(new[] {"Rock & Roll + café", "NP Café|Artist A|2001|7|Album X||", "2"},
 					new[] {profile["citation"], profile["signature"], profile["configuration"]});
 			}
 		}
@@ -138,6 +141,14 @@ namespace Plugin.Tests
 					new System.Uri("http://forum.hardware.fr/"), "Basic");
 				Assert.Equal(new[] {"lui", "mdp"}, new[] {login.UserName, login.Password});
 			}
+			// A port that is no number leaves the proxy out, and the plugin starts.
+			using (PluginHost host = new PluginHost(PluginHost.Settings.Replace("useproxy=0",
+				"useproxy=1\nurl=127.0.0.1\nport=PORTa")))
+			{
+				Assert.Empty(host.Start());
+				host.Play(0);
+				Assert.Equal(new[] {"NP Artist A - Café"}, host.Printed(1));
+			}
 		}
 
 		[Fact]
@@ -189,6 +200,14 @@ namespace Plugin.Tests
 			Assert.Equal(4, p.List.Count);
 			Assert.Equal(new object[] {"c", '\'', '\0', null}, new object[] {p["class"].Value, p["class"].Delim, p["size"].Delim, p["checked"].Value});
 			Assert.Null(p["none"]);
+			// A tag cut short by the end of the text ends there.
+			ParseHTML cut = new ParseHTML();
+			cut.Source = "<a href=x";
+			System.Threading.Thread reader = new System.Threading.Thread(() => cut.Parse());
+			reader.IsBackground = true;
+			reader.Start();
+			Assert.True(reader.Join(5000), "the parser hangs");
+			Assert.Equal("<a href=x>", cut.BuildTag());
 		}
 
 		[Fact]

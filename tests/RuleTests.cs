@@ -65,6 +65,13 @@ namespace Plugin.Tests
 				Assert.Equal(new[] {"Forum Signature Update Plugin"}, host.Play(0));
 				Assert.Empty(host.Printed(0));
 			}
+			// With no login kept, the post goes without a cookie and is refused the same way.
+			using (PluginHost host = new PluginHost(PluginHost.Settings.Replace("pseudo=moi", "pseudo=")
+				.Replace("password=secret", "password=")))
+			{
+				Assert.Empty(host.Start());
+				Assert.Equal(new[] {"Forum Signature Update Plugin"}, host.Play(0));
+			}
 		}
 
 		[Fact]
