@@ -69,7 +69,7 @@ namespace Plugin
 		#endregion
 		#region Constructor
 
-		public MainApp(IntPtr pluginHwnd)
+		public MainApp(IntPtr winampHwnd)
 		{
 			UriForum = new Uri(HfrUri);
 			
@@ -91,7 +91,7 @@ namespace Plugin
 
 			// Choosing the player to hook up
 			// now winamp
-			watcher = new WinampWatcher (pluginHwnd);
+			watcher = new WinampWatcher (winampHwnd);
 
 			// adding the events handlers
 			watcher.SongChanged += 

@@ -79,7 +79,7 @@ namespace Plugin
 		/// <summary>
 		/// Winamp's window handle.
 		/// </summary>
-		private IntPtr pluginWindow;
+		private IntPtr winampHandle;
 		/// <summary>
 		/// PEWindow.
 		/// </summary>
@@ -120,15 +120,15 @@ namespace Plugin
 		/// <param name="winampHWnd">Winamp's window handle.</param>
 		public WinampWatcher(IntPtr winampHWnd)
 		{
-			// 1 = IPC_GETWND_PE, used to get the playlist window's handle.
-			IntPtr plWindow = (IntPtr)SendMessage(winampHWnd,WM_WA_IPC,1,IPC_GETWND);
+			// Get the playlist window's handle.
+			IntPtr plWindow = (IntPtr)SendMessage(winampHWnd,WM_WA_IPC,IPC_GETWND_PE,IPC_GETWND);
 
 			// No plugin, get out.
 			if (plWindow == IntPtr.Zero)
 				return;
 
 			// Store the handle.
-			this.pluginWindow = winampHWnd;
+			this.winampHandle = winampHWnd;
 			
 			// Creates the object for subclassing
 			this.PlayListWindow = new PEWindow(plWindow);
@@ -189,10 +189,10 @@ namespace Plugin
 			extendedFileInfoStruct efi = new extendedFileInfoStruct();
 
 			// Request / Get the index of the song selected in EmbedWindow (playlist)
-			int currentIndex = SendMessage(pluginWindow,WM_WA_IPC,0,IPC_GETLISTPOS);
+			int currentIndex = SendMessage(winampHandle,WM_WA_IPC,0,IPC_GETLISTPOS);
 
 			// Request / Get the song title associated with this index
-			sbyte* songTitlePtr = (sbyte*)SendMessage(pluginWindow,WM_WA_IPC,currentIndex,IPC_GETPLAYLISTTITLE);
+			sbyte* songTitlePtr = (sbyte*)SendMessage(winampHandle,WM_WA_IPC,currentIndex,IPC_GETPLAYLISTTITLE);
 
 			// No song ? get out
 			if (songTitlePtr == (sbyte *)0)
@@ -209,7 +209,7 @@ namespace Plugin
 				PreviousTitle = songTitle;
 
 				// Request the filename, it comes in conjunction with all the other metadata (via ExtendedFileStruct)
-				sbyte* fileNamePtr = (sbyte*)SendMessage(pluginWindow,WM_WA_IPC,currentIndex,IPC_GETPLAYLISTFILE);
+				sbyte* fileNamePtr = (sbyte*)SendMessage(winampHandle,WM_WA_IPC,currentIndex,IPC_GETPLAYLISTFILE);
 				// Copied into a managed string while the pointer, owned by Winamp, is still valid.
 				string fileName = new string(fileNamePtr);
 				// Initialize the struct with the fileName.
@@ -261,7 +261,7 @@ namespace Plugin
 					(*efi).metadata = metad;
 					// The struct's address is truncated to an int, which holds only in a 32-bit
 					// process.
-					SendMessage(pluginWindow, WM_WA_IPC, (new IntPtr(efi)).ToInt32(), IPC_GET_EXTENDED_FILE_INFO);
+					SendMessage(winampHandle, WM_WA_IPC, (new IntPtr(efi)).ToInt32(), IPC_GET_EXTENDED_FILE_INFO);
 				}
 
 				// Read before the next iteration overwrites the shared buffer.
