@@ -26,11 +26,11 @@ namespace Plugin
 
 		public static void LogMessages(int hwnd, int msg, int wparam, int lparam)
 		{
-			string stuff;
+			string line;
 			StreamWriter sw = new StreamWriter("c:\\pluginmsglog.log", true);
 			// Each value is written as eight hex digits, for example 1024 as 00000400.
-			stuff = String.Format("HWND : {0:x8} --- Msg : {1:x8} --- WParam : {2:x8} --- LParam : {3:x8}", hwnd, msg, wparam, lparam);
-			sw.WriteLine(stuff);
+			line = String.Format("HWND : {0:x8} --- Msg : {1:x8} --- WParam : {2:x8} --- LParam : {3:x8}", hwnd, msg, wparam, lparam);
+			sw.WriteLine(line);
 			sw.Close();
 			sw.Dispose();
 		}
