@@ -54,12 +54,9 @@ namespace Plugin
 				myStreamRead = new StreamReader(webStream);
 				// Only the first line of the response is read; fields are separated by semicolons.
 				string pageString = myStreamRead.ReadLine();
-                string[] DisfeelPageInfos;
-
                 if (pageString != null)
                 {
-                    DisfeelPageInfos = pageString.Split(';');
-                    return DisfeelPageInfos;
+                    return pageString.Split(';');
                 }
 
 				// Null both for an empty response and for a web error, so callers must check

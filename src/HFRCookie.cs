@@ -45,10 +45,9 @@ namespace Plugin
 		{
 			UTF8Encoding UTF8 = new UTF8Encoding();
 			MD5 md5 = new MD5CryptoServiceProvider();
-			byte[] encodedPass = UTF8.GetBytes(password.ToCharArray());
+			byte[] encodedPass = UTF8.GetBytes(password);
 			// Lower-case hex with no dashes, always 32 characters, e.g. bytes 0A-FF give "0aff".
-			string stringPass = BitConverter.ToString(md5.ComputeHash(encodedPass)).Replace("-", "").ToLower();
-			return stringPass;
+			return BitConverter.ToString(md5.ComputeHash(encodedPass)).Replace("-", "").ToLower();
 		}
 
 		private string GetCookie()

@@ -63,9 +63,8 @@ namespace Plugin
 				((((int)m.LParam) & 0x40000000) == 0x40000000)
 				)
 			{
-			EventArgs e = new EventArgs();
 				if(PEWindowSongChanged != null)
-					PEWindowSongChanged(this, e);
+					PEWindowSongChanged(this, EventArgs.Empty);
 			}
 			}
 			

@@ -271,9 +271,8 @@ namespace Plugin
 				prefsFile.IniWriteValue("divers","discofeel","0");
 			
 			// Handlers run synchronously on the caller's thread after the file is written.
-			EventArgs e = new EventArgs();
 			if (ConfigChanged != null)
-				ConfigChanged(this,e);
+				ConfigChanged(this,EventArgs.Empty);
 		}
 		
 		/// <summary>

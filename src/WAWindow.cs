@@ -73,17 +73,15 @@ namespace Plugin
 						// masks to 0x9C6F, which is 40047, the Stop button.
 						if ((((int)m.WParam)&0xffff) == WINAMP_BUTTON4)
 						{
-							EventArgs ea2 = new EventArgs();
 							if (WAWindowSongStopped != null)
-								WAWindowSongStopped(this,ea2);
+								WAWindowSongStopped(this,EventArgs.Empty);
 						}
 						break;
 
 						// Stop button has been clicked
 					case STOP_MSG:
-						EventArgs ea = new EventArgs();
 						if(WAWindowSongStopped != null)
-							WAWindowSongStopped(this,ea);
+							WAWindowSongStopped(this,EventArgs.Empty);
 						break;
 				}
 			}

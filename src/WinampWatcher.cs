@@ -174,9 +174,8 @@ namespace Plugin
 			PlayListWindow.Subclassed = false;
 			WinampWindow.Subclassed = false;
 			WatcherStarted = false;
-			EventArgs e = new EventArgs();
 			if (PlayerStopped != null)
-				PlayerStopped(this,e);
+				PlayerStopped(this,EventArgs.Empty);
 		}
 
 		/// <summary>
@@ -195,7 +194,7 @@ namespace Plugin
 			sbyte* songTitlePtr = (sbyte*)SendMessage(winampHandle,WM_WA_IPC,currentIndex,IPC_GETPLAYLISTTITLE);
 
 			// No song ? get out
-			if (songTitlePtr == (sbyte *)0)
+			if (songTitlePtr == null)
 				return;
 
 			// Store the title as a .Net string
@@ -251,14 +250,14 @@ namespace Plugin
 			while (enumerator.MoveNext())
 			{
 				// Winamp expects a zero-terminated ANSI name, so "\0" is appended before encoding.
-				barr = System.Text.Encoding.ASCII.GetBytes((enumerator.Current + "\0").ToCharArray());
-				(*efi).ret = attr;
+				barr = System.Text.Encoding.ASCII.GetBytes(enumerator.Current + "\0");
+				efi->ret = attr;
 
 				// The byte array is pinned only for the duration of the synchronous SendMessage,
 				// which is all Winamp needs.
 				fixed(byte* metad = &barr[0])
 				{
-					(*efi).metadata = metad;
+					efi->metadata = metad;
 					// The struct's address is truncated to an int, which holds only in a 32-bit
 					// process.
 					SendMessage(winampHandle, WM_WA_IPC, (new IntPtr(efi)).ToInt32(), IPC_GET_EXTENDED_FILE_INFO);
@@ -269,7 +268,7 @@ namespace Plugin
 				atts.Add(enumerator.Current, stringvalue);
 			}
 
-			Marshal.FreeHGlobal((IntPtr)attr);
+			Marshal.FreeHGlobal(allocPtr);
 			return atts;
 		}
 
@@ -282,9 +281,8 @@ namespace Plugin
 		{
 			// Clearing the title lets the same song raise SongChanged again after a stop.
 			PreviousTitle = null;
-			EventArgs ea1 = new EventArgs();
 			if (PlayerStopped != null)
-				PlayerStopped(this,ea1);
+				PlayerStopped(this,EventArgs.Empty);
 		}
 
 		/// <summary>
