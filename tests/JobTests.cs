@@ -9,7 +9,7 @@ using Xunit;
 namespace Plugin.Tests
 {
 	/// <summary>
-	/// One test a job of the plan: the plugin started by its host, the forum stand-in as its network.
+	/// One test for each thing the plugin does: the plugin started by its host, the forum stand-in as its network.
 	/// </summary>
 	public class JobTests
 	{

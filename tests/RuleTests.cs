@@ -8,7 +8,7 @@ using Xunit;
 namespace Plugin.Tests
 {
 	/// <summary>
-	/// The rules, branches and error paths that the jobs rest on.
+	/// The rules, branches and error paths that the plugin's work rests on.
 	/// </summary>
 	public class RuleTests
 	{
