@@ -123,7 +123,7 @@ namespace Plugin
 			// Get the playlist window's handle.
 			IntPtr plWindow = (IntPtr)SendMessage(winampHWnd,WM_WA_IPC,IPC_GETWND_PE,IPC_GETWND);
 
-			// No plugin, get out.
+			// No playlist window, get out.
 			if (plWindow == IntPtr.Zero)
 				return;
 
